@@ -34,7 +34,7 @@ namespace AlgorithCSWrapper
 
     public static class AlgorithWrapper
     {
-        public const string ShieldLeakageAlgorithm = "SystemDetectorShieldLeakage";
+        private const string ShieldLeakageAlgorithm = "SystemDetectorShieldLeakage";
 
         private const int FrameCount = 15;
         private const int ResultCount = 3;

@@ -23,10 +23,5 @@ namespace Dicom
         {
             return (Group << 16) | Element;
         }
-
-        public override string ToString()
-        {
-            return string.Format("({0:X4},{1:X4})", Group, Element);
-        }
     }
 }
