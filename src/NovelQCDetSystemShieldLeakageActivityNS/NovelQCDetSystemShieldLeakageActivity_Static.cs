@@ -17,7 +17,6 @@ using Utils2020;
 
 
 using ShareLibraryWPF;
-using System.CodeDom;
 
 
 

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.CompilerServices;
-using System.Security.AccessControl;
 using System.Text;
 using Dicom;
 using NovelImageObjectNS;
@@ -19,7 +17,6 @@ using System.Diagnostics;
 
 using AlgorithCSWrapper;
 using DicomFileAPI;
-using System.Security.Cryptography;
 using System.Windows.Controls;
 
 using NovelGeneralCreatorNS;
