@@ -230,8 +230,7 @@ namespace NovelQCDetSystemShieldLeakageActivityNS
         {
             Debug.WriteLine("DsslProcessUnit Begin");
 
-            string strDll = st_AlgorithType.strAlgorith.ToString();
-            m_Algorithm = AlgorithCSWrapper.AlgorithWrapper.InitAlgorith(strDll, "", st_AlgorithType.strDllName);
+            m_Algorithm = AlgorithCSWrapper.AlgorithWrapper.InitAlgorith(st_AlgorithType.strAlgorith, "", st_AlgorithType.strDllName);
 
             Debug.WriteLine("DsslProcessUnit end");
 
@@ -243,7 +242,7 @@ namespace NovelQCDetSystemShieldLeakageActivityNS
             //调用DLL的退出函数释放读取到的IMG图像数据
             //调用算法DLL的CloseAlgorithm函数
 
-            bool bRet = AlgorithCSWrapper.AlgorithWrapper.UnloadAlgorith(m_Algorithm);
+            AlgorithCSWrapper.AlgorithWrapper.UnloadAlgorith(m_Algorithm);
 
             m_Algorithm = IntPtr.Zero;
         }
@@ -254,11 +253,7 @@ namespace NovelQCDetSystemShieldLeakageActivityNS
             string strPar = "";         //算法DLL计算文件
             if (!PrepareParam(ref m_dsslParam, ref strPar)) return false;
 
-
-
-            string pszParFile = strPar;
-
-            int nRet = AlgorithCSWrapper.AlgorithWrapper.Calculate(m_Algorithm, pszParFile, "", 0);
+            int nRet = AlgorithCSWrapper.AlgorithWrapper.Calculate(m_Algorithm, strPar, "", 0);
 
             // Any return code other than the declared finish code counts as failure and leaves
             // earlier results unchanged.
@@ -355,8 +350,6 @@ namespace NovelQCDetSystemShieldLeakageActivityNS
                 File.Delete(strFilePath);
             }
 
-
-            int nColFrame = 0;
             // Frame start times are counted in whole seconds from the first image's acquisition
             // time.
             DateTime laserCheckStart = Utils2020.utils.getAcquisitionDateTime(listInst[0]);
