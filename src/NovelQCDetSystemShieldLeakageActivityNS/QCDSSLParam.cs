@@ -352,7 +352,7 @@ namespace NovelQCDetSystemShieldLeakageActivityNS
 
             // Frame start times are counted in whole seconds from the first image's acquisition
             // time.
-            DateTime laserCheckStart = Utils2020.utils.getAcquisitionDateTime(listInst[0]);
+            DateTime dtFirstAcquisition = Utils2020.utils.getAcquisitionDateTime(listInst[0]);
 
             try
             {
@@ -366,7 +366,7 @@ namespace NovelQCDetSystemShieldLeakageActivityNS
                             continue;
                         }
 
-                        int nStart = (int)utils.getAcquisitionDateTime(inst).Subtract(laserCheckStart).TotalSeconds;
+                        int nStart = (int)utils.getAcquisitionDateTime(inst).Subtract(dtFirstAcquisition).TotalSeconds;
                         string strActualFrameDuration = inst.nMImageModule.ActualFrameDuration;
                         // ActualFrameDuration is divided by 1000 to get seconds; 30000 becomes 30,
                         // and a non-numeric value throws and is reported in the catch below.
