@@ -69,9 +69,9 @@ namespace NovelQCDetSystemShieldLeakageActivityNS
             if(!(mGeneralAct is null))
             {
                 if(CurrentProcessUnit.m_nDetNum == 1)
-                    mGeneralAct.OnCustomPanelCommand("ReCalc_Det1", null);
+                    mGeneralAct.OnCustomPanelCommand(NovelQCDetSystemShieldLeakageActivity_Static.ActivityCommandDefine.ReCalc_Det1Command, null);
                 if (CurrentProcessUnit.m_nDetNum == 2)
-                    mGeneralAct.OnCustomPanelCommand("ReCalc_Det2", null);
+                    mGeneralAct.OnCustomPanelCommand(NovelQCDetSystemShieldLeakageActivity_Static.ActivityCommandDefine.ReCalc_Det2Command, null);
             }
         }
 

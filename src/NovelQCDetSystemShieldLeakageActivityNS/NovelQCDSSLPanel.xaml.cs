@@ -84,25 +84,25 @@ namespace NovelQCDetSystemShieldLeakageActivityNS
         {
             switch (updateContent)
             {
-                case "Update_Det1Image":
+                case NovelQCDetSystemShieldLeakageActivity_Static.ActivityCommandDefine.UpdateDet1Image:
                     if (!(QCDSSLDet1Panel is null))
                     {
                         QCDSSLDet1Panel.UpdateImage();
                     }
                     break;
-                case "Update_Det2Image":
+                case NovelQCDetSystemShieldLeakageActivity_Static.ActivityCommandDefine.UpdateDet2Image:
                     if (!(QCDSSLDet2Panel is null))
                     {
                         QCDSSLDet2Panel.UpdateImage();
                     }
                     break;
-                case "Update_Det1QCResult":
+                case NovelQCDetSystemShieldLeakageActivity_Static.ActivityCommandDefine.UpdateDet1QCResult:
                     if (!(QCDSSLDet1Panel is null))
                     {
                         QCDSSLDet1Panel.UpdateResultsWidget();
                     }
                     break;
-                case "Update_Det2QCResult":
+                case NovelQCDetSystemShieldLeakageActivity_Static.ActivityCommandDefine.UpdateDet2QCResult:
                     if (!(QCDSSLDet2Panel is null))
                     {
                         QCDSSLDet2Panel.UpdateResultsWidget();
